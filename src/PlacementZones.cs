@@ -1,0 +1,84 @@
+using System;
+using System.Reflection;
+using HarmonyLib;
+using Landfall.TABS;
+using Landfall.TABS.TeamEdge;
+using Landfall.TABS.UnitPlacement;
+using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+
+namespace Dorberel.FourTeams
+{
+    /// <summary>Makes every gameplay zone authority answer consistently with the four-team layout.</summary>
+    internal static partial class PlacementZones
+    {
+        /// <summary>
+        /// Zone i belongs to team ids[i]. The values are cast straight to Team, so zone 2 maps to
+        /// 4, not 2.
+        /// </summary>
+        private static readonly int[] ids = { 0, 1, 4, 3 };
+        /// <summary>
+        /// A missing target throws. Patches applied before the failure stay applied.
+        /// </summary>
+        public static void Install(Harmony h)
+        {
+            Post(h, typeof(SceneSettings), "GetTeamTerritoryInternal", nameof(Territory));
+            Post(h, typeof(BrushBehaviourBase), "GetTeamAreaAtPosition", nameof(Area));
+            Post(h, typeof(BrushBehaviourBase), "CanPlace", nameof(CanPlace));
+            Post(h, typeof(UnitPlacementBrush), "GetTeamAtCursorPosition", nameof(Cursor));
+            MethodInfo m = AccessTools.Method(typeof(TeamEdgeRenderer), "RenderEdge", null, null);
+            if (m == null) throw new MissingMethodException("TeamEdgeRenderer.RenderEdge");
+            h.Patch(m, prefix: new HarmonyMethod(typeof(PlacementZones), nameof(NativeEdge)));
+        }
+        private static void Post(Harmony h, Type type, string target, string patch)
+        {
+            MethodInfo m = AccessTools.Method(type, target, null, null);
+            if (m == null) throw new MissingMethodException(type.FullName, target);
+            // Runs last and after the named multi-team mods, so this postfix's answer overwrites
+            // theirs.
+            h.Patch(m, postfix: new HarmonyMethod(typeof(PlacementZones), patch) { priority = Priority.Last,
+                after = new[] { "Mod_Name.MultiTeamInput", "Mod_Name.MultiTeam" } });
+        }
+        /// <summary>
+        /// Delegates to Territory so the brush area and the scene territory always name the same
+        /// team.
+        /// </summary>
+        private static void Area(Vector3 position, ref Quaternion rotation, ref Team __result)
+        {
+            if (!Plugin.ZonesActive) return;
+            SceneSettings.TeamRequestReslut result = new SceneSettings.TeamRequestReslut();
+            Territory(position, ref rotation, ref result);
+            __result = result.Team;
+        }
+        private static void CanPlace(Team team, ref Vector3 position, ref bool __result)
+        {
+            if (!Plugin.ZonesActive) return;
+            int zone = Plugin.Layout.At(position.x, position.z);
+            // A position outside every zone is refused for every team.
+            if (zone < 0 || (int)team != ids[zone]) __result = false;
+        }
+        private static void Cursor(UnitPlacementBrush __instance, ref Team __result)
+        {
+            if (!Plugin.ZonesActive) return;
+            Vector3 hit;
+            if (__instance.RaycastMap(out hit))
+            {
+                int zone = Plugin.Layout.At(hit.x, hit.z);
+                // If the raycast misses or the hit lies outside every zone, the earlier result
+                // stands.
+                if (zone >= 0) __result = (Team)ids[zone];
+            }
+        }
+        /// <summary>
+        /// Returning false skips the native edge pass while the terrain overlay is drawn.
+        /// RenderNothing is looked up on each call.
+        /// </summary>
+        private static bool NativeEdge(TeamEdgeRenderer __instance, PostProcessRenderContext context, ref PropertySheet __result)
+        {
+            if (!Plugin.ZonesDrawn) return true;
+            __result = (PropertySheet)AccessTools.Method(
+                typeof(TeamEdgeRenderer), "RenderNothing", null, null).Invoke(__instance, new object[] { context });
+            return false;
+        }
+    }
+}
