@@ -50,6 +50,15 @@ namespace Dorberel.FourTeams
             Territory(position, ref rotation, ref result);
             __result = result.Team;
         }
+        /// <summary>
+        /// On a border (zone -1) the earlier answer stands, as in Cursor.
+        /// </summary>
+        private static void Territory(Vector3 position, ref Quaternion rotation, ref SceneSettings.TeamRequestReslut __result)
+        {
+            if (!Plugin.ZonesActive) return;
+            int zone = Plugin.Layout.At(position.x, position.z);
+            if (zone >= 0) __result.Team = (Team)ids[zone];
+        }
         private static void CanPlace(Team team, ref Vector3 position, ref bool __result)
         {
             if (!Plugin.ZonesActive) return;

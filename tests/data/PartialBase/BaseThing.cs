@@ -1,0 +1,4 @@
+namespace PartialBase
+{
+    public class BaseThing { }
+}
