@@ -60,7 +60,7 @@ namespace Example
                     Unit unit = UnityEngine.Object.FindObjectsOfType<UnitPlacementBrush>().First().Place(Number(words[1]), Number(words[2]));
                     Console.WriteLine(unit == null ? "refused at " + words[1] + " " + words[2] : "placed team " + (int)unit.Team + " at " + words[1] + " " + words[2]);
                     break;
-                case "lang": Localizer.m_locale = (Localizer.Language)(int)Number(argument); break;
+                case "lang": Localizer.SetLanguage((Localizer.Language)(int)Number(argument)); break;
                 case "wait": Wait(Number(argument)); break;
                 case "reload": GameHost.ReloadBattle(); break;
                 case "win": Console.WriteLine(MultiTeamBattlePatches.GetMultiTeamWinDescription((Team)(int)Number(argument))); break;

@@ -94,6 +94,13 @@ namespace Landfall.TABS
         public static Language m_locale;
         private static readonly TMPro.TMP_FontAsset[] fonts = new TMPro.TMP_FontAsset[9];
 
+        /// <summary>Switches the language; every text takes the language's font.</summary>
+        public static void SetLanguage(Language language)
+        {
+            m_locale = language;
+            foreach (TMPro.TextMeshProUGUI text in Resources.FindObjectsOfTypeAll<TMPro.TextMeshProUGUI>()) text.font = GetCurrentFont();
+        }
+
         /// <summary>Each language has its own font.</summary>
         public static TMPro.TMP_FontAsset GetCurrentFont()
         {
