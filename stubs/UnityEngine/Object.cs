@@ -160,7 +160,7 @@ namespace UnityEngine
                 if (awoken && gameObject.activeInHierarchy) Engine.Send(this, value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled => on && awoken && gameObject.activeInHierarchy;
+        public bool isActiveAndEnabled => on && awoken && !destroyed && gameObject.activeInHierarchy;
 
         internal override void Teardown(bool active)
         {
@@ -198,8 +198,6 @@ namespace UnityEngine
             foreach (Coroutine co in coroutines) co.done = true;
             coroutines.Clear();
         }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     /// <summary>The engine's player loop, driven by the host one frame at a time.</summary>
@@ -214,7 +212,6 @@ namespace UnityEngine
         {
             FrameCount++;
             Time.unscaledTime += FrameTime;
-            Time.time += FrameTime * Time.timeScale;
             MonoBehaviour[] live = Live<MonoBehaviour>();
             foreach (MonoBehaviour b in live)
             {
@@ -281,15 +278,12 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float unscaledTime, time, timeScale = 1f;
-        public static float deltaTime => Engine.FrameTime * timeScale;
-        public static float unscaledDeltaTime => Engine.FrameTime;
+        public static float unscaledTime;
     }
 
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.WriteLine("Error: " + message); }
     }
 

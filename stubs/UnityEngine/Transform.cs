@@ -12,8 +12,6 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
 
         public Transform parent { get => up; set => SetParent(value); }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) { return children[index]; }
 
         public void SetParent(Transform parent) { SetParent(parent, true); }
 

@@ -30,7 +30,6 @@ namespace UnityEngine.UI
         private readonly List<Color32> colors = new List<Color32>();
         private readonly List<int> indices = new List<int>();
         public int currentVertCount => positions.Count;
-        public int currentIndexCount => indices.Count;
         public void Clear() { positions.Clear(); colors.Clear(); indices.Clear(); }
         public void AddVert(Vector3 position, Color32 color, Vector2 uv0) { positions.Add(position); colors.Add(color); }
         public void AddTriangle(int idx0, int idx1, int idx2) { indices.Add(idx0); indices.Add(idx1); indices.Add(idx2); }
