@@ -101,6 +101,7 @@ namespace Example
             string overlay = surface != null ? surface.sharedMesh.vertices.Length + " vertices, " + (surface.gameObject.activeInHierarchy ? "shown" : "hidden") : Plugin.ZonesActive ? "building" : "none";
             TeamEdgeRenderer edge = UnityEngine.Object.FindObjectsOfType<TeamEdgeRenderer>().First();
             Console.WriteLine("overlay " + overlay + "; edge pass " + (edge.LastSheet != null ? edge.LastSheet.name : "none"));
+            Console.WriteLine("team window " + (TeamMenuUI.Instance.gameObject.activeInHierarchy ? "shown" : "hidden") + ", open button " + (Resources.FindObjectsOfTypeAll<Button>().Any(b => b.name == "MultiTeamOpenButton") ? "built" : "absent"));
             Console.WriteLine("teams " + string.Join(", ", TeamMenuUI.Instance.GetAllCustomTeams().Select(t => (int)t.team + " " + t.name + " #" + ColorUtility.ToHtmlStringRGB(t.color))));
             Console.WriteLine("units " + string.Join(", ", new[] { 0, 1, 4, 3 }.Select(i => i + ": " + UnityEngine.Object.FindObjectsOfType<Unit>().Count(u => (int)u.Team == i))));
             PlacementUI hud = PlacementUI.Instance;
