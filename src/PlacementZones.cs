@@ -46,7 +46,7 @@ namespace Dorberel.FourTeams
         private static void Area(Vector3 position, ref Quaternion rotation, ref Team __result)
         {
             if (!Plugin.ZonesActive) return;
-            SceneSettings.TeamRequestReslut result = new SceneSettings.TeamRequestReslut();
+            SceneSettings.TeamRequestReslut result = new SceneSettings.TeamRequestReslut { Team = __result };
             Territory(position, ref rotation, ref result);
             __result = result.Team;
         }

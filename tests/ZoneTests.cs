@@ -55,6 +55,7 @@ namespace FourTeams.Tests
             Play.FourTeams();
             Assert.Equal(new[] { Team.Red5, Team.Red5, Team.Red5 }, Answers(20, 20));
             Assert.Equal(new[] { Team.Red, Team.Red, Team.Red }, Answers(.05f, 20));
+            Assert.Equal(new[] { Team.Blue, Team.Blue, Team.Blue }, Answers(.05f, -100));
             Assert.False(Play.UnitPlacementBrush().CanPlace(Team.Red, new Vector3(.05f, 0f, 20f)));
             Session.Run("battle");
             Assert.Equal(new[] { Team.Red, Team.Red, Team.Red }, Answers(20, 20));
