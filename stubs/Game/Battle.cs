@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Landfall.TABS.GameMode;
 using Landfall.TABS.UI.BattleUI;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
