@@ -34,10 +34,12 @@ namespace Landfall.TABS
             box.size = new Vector3(1f, 2f, 1f);
             Unit unit = go.AddComponent<Unit>();
             unit.Team = team;
-            if (team == Team.Red) unit.color = new Color32(220, 40, 40, 255);
-            if (team == Team.Blue) unit.color = new Color32(40, 60, 220, 255);
+            if (team == Team.Red || team == Team.Blue) unit.color = NativeColor(team);
             return unit;
         }
+
+        /// <summary>The game's own blue for Blue, its red otherwise.</summary>
+        public static Color32 NativeColor(Team team) { return team == Team.Blue ? new Color32(40, 60, 220, 255) : new Color32(220, 40, 40, 255); }
     }
 
     public sealed class MapSettings : MonoBehaviour

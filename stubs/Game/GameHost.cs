@@ -117,8 +117,8 @@ namespace Landfall.TABS
             root.gameObject.SetActive(false);
             PlacementUI hud = root.gameObject.AddComponent<PlacementUI>();
             hud.topButtons = Rect("TopButtons", root, new Vector2(1000f, 200f), new Vector2(0f, 420f));
-            hud.redMoney = Money("RedMoney", hud.topButtons, -150f, new Color32(220, 40, 40, 255), out hud.m_ClearRedObject);
-            hud.blueMoney = Money("BlueMoney", hud.topButtons, 150f, new Color32(40, 60, 220, 255), out hud.m_ClearBlueObject);
+            hud.redMoney = Money("RedMoney", hud.topButtons, -150f, Unit.NativeColor(Team.Red), out hud.m_ClearRedObject);
+            hud.blueMoney = Money("BlueMoney", hud.topButtons, 150f, Unit.NativeColor(Team.Blue), out hud.m_ClearBlueObject);
             hud.m_ClearRedObject.GetComponent<Button>().onClick.AddListener(() => hud.ClearTeam(Team.Red));
             hud.m_ClearBlueObject.GetComponent<Button>().onClick.AddListener(() => hud.ClearTeam(Team.Blue));
             return hud;

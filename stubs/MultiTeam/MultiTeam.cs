@@ -122,7 +122,7 @@ namespace Mod_Name
         public static Color GetTeamColor(Team team)
         {
             if (colors.TryGetValue(team, out Color color)) return color;
-            return team == Team.Blue ? new Color32(40, 60, 220, 255) : new Color32(220, 40, 40, 255);
+            return Unit.NativeColor(team);
         }
     }
 

@@ -212,7 +212,7 @@ namespace UnityEngine
         {
             FrameCount++;
             Time.unscaledTime += FrameTime;
-            MonoBehaviour[] live = Live<MonoBehaviour>();
+            MonoBehaviour[] live = Object.FindObjectsOfType<MonoBehaviour>();
             foreach (MonoBehaviour b in live)
             {
                 if (!b.isActiveAndEnabled) continue;
@@ -222,7 +222,7 @@ namespace UnityEngine
             foreach (MonoBehaviour b in live)
                 foreach (Coroutine co in b.coroutines.ToArray())
                     if (!b.destroyed && b.gameObject.activeInHierarchy && co.frame < FrameCount) Step(co);
-            foreach (Graphic g in Live<Graphic>()) if (g.dirty && g.isActiveAndEnabled) g.Rebuild();
+            foreach (Graphic g in Object.FindObjectsOfType<Graphic>()) if (g.dirty && g.isActiveAndEnabled) g.Rebuild();
         }
 
         /// <summary>Destroys every object, kept ones too, as a fresh start of the game.</summary>
@@ -230,8 +230,6 @@ namespace UnityEngine
         {
             foreach (GameObject go in Objects.Where(g => g.transform.parent == null).ToArray()) Object.Destroy(go);
         }
-
-        private static T[] Live<T>() { return Objects.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToArray(); }
 
         internal static void Step(Coroutine co)
         {
