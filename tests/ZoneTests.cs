@@ -79,14 +79,15 @@ namespace FourTeams.Tests
             Session.Start();
             TerrainZones zones = new GameObject("Zones").AddComponent<TerrainZones>();
             ZoneLayout layout = new ZoneLayout { Extent = 50, StripeHalfWidth = 10 };
+            object Build() { return AccessTools.Field(typeof(TerrainZones), "build").GetValue(zones); }
             zones.Request(layout);
-            object first = AccessTools.Field(typeof(TerrainZones), "build").GetValue(zones);
+            object first = Build();
             layout.CenterX += .02; layout.Rotation += .09; layout.StripeHalfWidth += .04;
             zones.Request(layout);
-            Assert.Same(first, AccessTools.Field(typeof(TerrainZones), "build").GetValue(zones));
+            Assert.Same(first, Build());
             layout.Extent += .06;
             zones.Request(layout);
-            Assert.NotSame(first, AccessTools.Field(typeof(TerrainZones), "build").GetValue(zones));
+            Assert.NotSame(first, Build());
         }
 
         [Fact]
@@ -102,10 +103,11 @@ namespace FourTeams.Tests
             GameObject moving = new GameObject("Moving", typeof(BoxCollider), typeof(Rigidbody));
             moving.transform.position = new Vector3(0f, 8f, 0f);
             object[] args = { new Ray(new Vector3(0f, 20f, 0f), Vector3.down), 100f, null };
-            Assert.True((bool)AccessTools.Method(typeof(TerrainZones), "RayGround").Invoke(Plugin.Instance.GetComponent<TerrainZones>(), args));
+            bool RayGround() { return (bool)AccessTools.Method(typeof(TerrainZones), "RayGround").Invoke(Plugin.Instance.GetComponent<TerrainZones>(), args); }
+            Assert.True(RayGround());
             Assert.Equal(.075f, ((Vector3)args[2]).y, 3);
             moving.GetComponent<Rigidbody>().isKinematic = true;
-            AccessTools.Method(typeof(TerrainZones), "RayGround").Invoke(Plugin.Instance.GetComponent<TerrainZones>(), args);
+            Assert.True(RayGround());
             Assert.Equal(8.575f, ((Vector3)args[2]).y, 3);
         }
 
