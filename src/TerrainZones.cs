@@ -173,7 +173,7 @@ namespace Dorberel.FourTeams
                         // frames.
                         if (++work % 96 == 0) yield return null;
                     }
-                Color c = colors[layout.Reversed ? 3 - zone : zone]; c.a = .11f;
+                Color c = colors[zone]; c.a = .11f;
                 // Quads whose corners differ in height by more than 1.5 cells are skipped as
                 // folds. For example, 2-unit cells give a 3-unit limit.
                 float maxStep = (float)Math.Max((x1 - x0) / nx, (z1 - z0) / nz) * 1.5f;

@@ -26,9 +26,10 @@ namespace Dorberel.FourTeams
             return Math.Max(1.0, Math.Min(g, coverage*0.35));
         }
 
-        // Zone index -> its rectangle in the zones' own unrotated frame.
+        // Zone index, as At returns it, -> its rectangle in the zones' own unrotated frame.
         public void ZoneBounds(int zone, out double x0, out double x1, out double z0, out double z1)
         {
+            if(Reversed) zone=3-zone;
             if(Circle)
             {
                 // Quadrants run 0 (-x,-z), 1 (+x,-z), 2 (+x,+z), 3 (-x,+z), the same order At

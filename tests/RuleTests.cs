@@ -33,6 +33,10 @@ namespace FourTeams.Tests
             Assert.Equal(new[] { -10.0, 0, -100, 100 }, new[] { x0, x1, z0, z1 });
             stripes.ZoneBounds(3, out x0, out x1, out z0, out z1);
             Assert.Equal(new[] { 10.0, 100 }, new[] { x0, x1 });
+            ZoneLayout reversed = stripes;
+            reversed.Reversed = true;
+            reversed.ZoneBounds(reversed.At(15, 0), out x0, out x1, out z0, out z1);
+            Assert.Equal(new[] { 10.0, 100 }, new[] { x0, x1 });
         }
 
         [Fact]
