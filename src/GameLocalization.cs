@@ -30,8 +30,8 @@ namespace Dorberel.FourTeams
         /// </summary>
         private static readonly string[] TeamKeys = { "red", "blue", "green", "yellow", "purple", "orange" };
 
-        private const Team YellowTeam = (Team)3;
-        private const Team PurpleTeam = (Team)4;
+        private const Team YellowTeam = Team.Red6;
+        private const Team PurpleTeam = Team.Red5;
 
         /// <summary>
         /// Keys are the patched method names, and HelperText looks the key up by

@@ -22,11 +22,11 @@ namespace Dorberel.FourTeams {
         /// <summary>
         /// The extra red display, placed left of the native red one, uses this team value.
         /// </summary>
-        private const Team ExtraRedTeam = (Team)4;
+        private const Team ExtraRedTeam = Team.Red5;
         /// <summary>
         /// The extra blue display, placed right of the native blue one, uses this team value.
         /// </summary>
-        private const Team ExtraBlueTeam = (Team)3;
+        private const Team ExtraBlueTeam = Team.Red6;
         private static readonly FieldInfo Buttons = AccessTools.Field(typeof(AdditionalSettingsSidePanelComponent), "m_ButtonsContainer");
         private static readonly FieldInfo Template = AccessTools.Field(typeof(AdditionalSettingsSidePanelComponent), "m_MapSettingsButton");
         private static readonly FieldInfo Back = AccessTools.Field(typeof(AdditionalSettingsSidePanelComponent), "m_BackButton");
