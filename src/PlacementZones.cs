@@ -10,13 +10,12 @@ using UnityEngine.Rendering.PostProcessing;
 namespace Dorberel.FourTeams
 {
     /// <summary>Makes every gameplay zone authority answer consistently with the four-team layout.</summary>
-    internal static partial class PlacementZones
+    internal static class PlacementZones
     {
         /// <summary>
-        /// Zone i belongs to team ids[i]. The values are cast straight to Team, so zone 2 maps to
-        /// 4, not 2.
+        /// Zone i belongs to teams[i], so zone 2 maps to purple (4), not to team 2.
         /// </summary>
-        private static readonly int[] ids = { 0, 1, 4, 3 };
+        private static readonly Team[] teams = { Team.Red, Team.Blue, Team.Red5, Team.Red6 };
         /// <summary>
         /// A missing target throws. Patches applied before the failure stay applied.
         /// </summary>
@@ -57,14 +56,14 @@ namespace Dorberel.FourTeams
         {
             if (!Plugin.ZonesActive) return;
             int zone = Plugin.Layout.At(position.x, position.z);
-            if (zone >= 0) __result.Team = (Team)ids[zone];
+            if (zone >= 0) __result.Team = teams[zone];
         }
         private static void CanPlace(Team team, ref Vector3 position, ref bool __result)
         {
             if (!Plugin.ZonesActive) return;
             int zone = Plugin.Layout.At(position.x, position.z);
             // A position outside every zone is refused for every team.
-            if (zone < 0 || (int)team != ids[zone]) __result = false;
+            if (zone < 0 || team != teams[zone]) __result = false;
         }
         private static void Cursor(UnitPlacementBrush __instance, ref Team __result)
         {
@@ -75,7 +74,7 @@ namespace Dorberel.FourTeams
                 int zone = Plugin.Layout.At(hit.x, hit.z);
                 // If the raycast misses or the hit lies outside every zone, the earlier result
                 // stands.
-                if (zone >= 0) __result = (Team)ids[zone];
+                if (zone >= 0) __result = teams[zone];
             }
         }
         /// <summary>
