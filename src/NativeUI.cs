@@ -323,11 +323,11 @@ namespace Dorberel.FourTeams {
                 .Where(g => g != exclude)
                 .Where(g => {
                     Vector3 size = BoundsIn(parent, g.rectTransform).size;
-                    Vector2 caret = CenterIn(parent, g.rectTransform);
+                    Vector2 symbolCenter = CenterIn(parent, g.rectTransform);
                     // Accepts icon-sized images (12 to 150 wide, 18 to 150 tall, less than three
                     // times wider than tall) that are vertically level with the label. A 40-tall
                     // image passes if its centre is within 36 of the label's centre.
-                    return size.x >= 12f && size.y >= 18f && size.x <= 150f && size.y <= 150f && size.x < size.y * 3f && Mathf.Abs(caret.y - center.y) < size.y * .6f + 12f;
+                    return size.x >= 12f && size.y >= 18f && size.x <= 150f && size.y <= 150f && size.x < size.y * 3f && Mathf.Abs(symbolCenter.y - center.y) < size.y * .6f + 12f;
                 })
                 .OrderBy(g => (CenterIn(parent, g.rectTransform) - center).sqrMagnitude)
                 .FirstOrDefault();
@@ -371,10 +371,10 @@ namespace Dorberel.FourTeams {
             // Looks for a thin horizontal line (50 to 240 wide, at most 6 high) lying between the
             // count and cost texts, near the count's x. It takes the one closest to their
             // midpoint.
-            Graphic limitedDivider = candidates.Where(g => { Bounds b = BoundsIn(parent, g.rectTransform); Vector3 c = b.center; return b.size.x >= 50f && b.size.x <= 240f && b.size.y <= 6f && b.size.y > 0f && c.y >= Mathf.Min(countCenter.y, costCenter.y) && c.y <= Mathf.Max(countCenter.y, costCenter.y) && Mathf.Abs(c.x - countCenter.x) < 90f; })
+            Graphic nativeDivider = candidates.Where(g => { Bounds b = BoundsIn(parent, g.rectTransform); Vector3 c = b.center; return b.size.x >= 50f && b.size.x <= 240f && b.size.y <= 6f && b.size.y > 0f && c.y >= Mathf.Min(countCenter.y, costCenter.y) && c.y <= Mathf.Max(countCenter.y, costCenter.y) && Mathf.Abs(c.x - countCenter.x) < 90f; })
                 .OrderBy(g => Mathf.Abs(CenterIn(parent, g.rectTransform).y - (countCenter.y + costCenter.y) * .5f)).FirstOrDefault();
-            if (limitedDivider != null) {
-                hudStyle.Graphic(root, limitedDivider, parent, center, nativeTeam, color, false);
+            if (nativeDivider != null) {
+                hudStyle.Graphic(root, nativeDivider, parent, center, nativeTeam, color, false);
             } else {
                 // countSymbol is non-null here, because CopySymbol would have thrown otherwise.
                 float left = Mathf.Min(BoundsIn(parent, source.unitCountText.rectTransform).min.x, BoundsIn(parent, countSymbol.rectTransform).min.x);
