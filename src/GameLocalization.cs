@@ -125,7 +125,7 @@ namespace Dorberel.FourTeams
         private static MethodInfo Required(Type type, string name) =>
             AccessTools.Method(type, name) ?? throw new MissingMethodException(type.FullName, name);
 
-        private static bool HelperText(System.Reflection.MethodBase __originalMethod, ref string __result)
+        private static bool HelperText(MethodBase __originalMethod, ref string __result)
         {
             __result = Text(Methods[__originalMethod.Name]);
             // Returning false skips the original method, so only the translated text is returned.

@@ -72,7 +72,7 @@ namespace Dorberel.FourTeams
 
         internal static Vector2 CenterIn(Transform parent, RectTransform rect)
         {
-            return parent.InverseTransformPoint(rect.TransformPoint((Vector3)rect.rect.center));
+            return parent.InverseTransformPoint(rect.TransformPoint(rect.rect.center));
         }
 
         static float Ratio(float value, float parent)
