@@ -12,7 +12,7 @@ namespace Dorberel.FourTeams
     public sealed class TerrainZones : MonoBehaviour
     {
         /// <summary>
-        /// Indexed by zone, or by 3 - zone when the layout is reversed.
+        /// Indexed by zone as At numbers it; borders mirror their side's index when reversed.
         /// </summary>
         private readonly Color[] colors = { new Color(.83f, .22f, .23f), new Color(.20f, .43f, .83f),
                                              new Color(.60f, .24f, .80f), new Color(1f, .84f, .18f) };
